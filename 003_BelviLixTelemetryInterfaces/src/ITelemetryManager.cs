@@ -1,0 +1,14 @@
+namespace BelviLix.Telemetry.Interfaces
+{
+  public interface ITelemetryManager
+  {
+    /// <summary>
+    /// Returns a numeric handle that is passed to AddEvent and CloseClient.
+    /// </summary>
+    long CreateClient(string clientId, string clientSecret, InternalEnvironmentId environmentId, int eventBufferSize, int eventBufferTimeoutSeconds);
+
+    void CloseClient(long clientId);
+
+    void AddEvent(long clientId, string eventId, object data);
+  }
+}

@@ -1,0 +1,9 @@
+namespace BelviLix.Telemetry.Interfaces
+{
+    /// <summary>
+    /// Commonly used files
+    /// </summary>
+    public class Files
+    {
+    }
+}
