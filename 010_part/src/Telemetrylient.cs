@@ -3,9 +3,9 @@
 /// </summary>
 internal class Telemetrylient
 {
-    private MagiTelemetry.Lib.ITelemetryClient client;
+    private BelviLix.Telemetry.Library.ITelemetryClient client;
 
-    public MagiTelemetry.Lib.ITelemetryClient Client
+    public BelviLix.Telemetry.Library.ITelemetryClient Client
     {
         get
         {

@@ -17,7 +17,7 @@ namespace BelviLix.Telemetry.Entrypoint.Impl
 			TelemetryEnvironment env = GetEnvironment(environmentId);
 			// Offline mode still builds a real development client, but AddEvent never sends
 			// through it.
-			bool sendEvents = environmentId != InternalEnvironmentId.DevelopmentOffline;
+			bool sendEvents = environmentId != InternalEnvironmentId.DoNotSend;
 
 			ITelemetryClient client = null;
 			try
@@ -182,7 +182,7 @@ namespace BelviLix.Telemetry.Entrypoint.Impl
 			switch (envId)
 			{
 			case InternalEnvironmentId.Development:
-			case InternalEnvironmentId.DevelopmentOffline:
+			case InternalEnvironmentId.DoNotSend:
 				return new TelemetryDevelopment();
 
 			case InternalEnvironmentId.QA:
