@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using BelviLix.Telemetry.Entrypoint.DotNet4;
 using BelviLix.Telemetry.Library;
+using Welvidor.BelviLix.Diagnostics;
 using Xunit;
 using LibraryClient = BelviLix.Telemetry.Library.TelemetryClient;
 
@@ -27,6 +29,32 @@ namespace BelviLix.Telemetry.Tests
             Assert.Contains("clientId is null", Assert.IsType<ArgumentException>(closed.InnerException).Message);
 
             Assert.Throws<ArgumentException>(() => LibraryClient.Create("id", "secret", EnvironmentId.Unknown, 10, 30));
+        }
+
+        [Fact]
+        public void IsolatedDomainTracesThroughTheLibraryAndDoNotSendKeepsEventsLocal()
+        {
+            LibraryMain.Init();
+            MTrace.Close();
+            string file = Path.GetTempFileName();
+            try
+            {
+                Assert.True(MTrace.Init(file));
+                using (LibraryClient client = LibraryClient.Create("id", "secret", EnvironmentId.DoNotSend, 1, 30))
+                {
+                    client.AddEvent("Event", new { Name = "n" });
+                }
+                MTrace.Close();
+
+                string trace = File.ReadAllText(file);
+                Assert.Contains("{ TelemetryClient.Create", trace);
+                Assert.Contains("Telemetry_DotNet4_Manager.CreateClient", trace);
+                Assert.Contains("SendEvents: False", trace);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
