@@ -12,10 +12,11 @@ hosts="config.vendorcloud.example devconfig.vendorcloud.example qaconfig.vendorc
   telemetry.vendor.example devtelemetry.vendorcloud.example qatelemetry.vendorcloud.example
   telemetry-cn.vendorcloud.example"
 
-# A self-signed certificate for all those names, trusted by Mono for this user.
+# A self-signed certificate for all those names, trusted by Mono for this user. cert-sync files a
+# certificate by its subject and drops those it is not given, so each new one gets a subject of its own.
 if [ ! -f backend.key ] || [ ! -f backend.crt ]; then
   san=$(printf 'DNS:%s,' $hosts localhost)
-  openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=Telemetry back end stand-in" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=Telemetry back end stand-in $(date +%s%N)" \
     -keyout backend.key -out backend.crt -addext "subjectAltName=${san%,}" \
     -addext "basicConstraints=critical,CA:TRUE" 2>/dev/null
 fi
