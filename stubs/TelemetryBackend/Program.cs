@@ -62,7 +62,7 @@ app.MapPost("/api/Events", async (HttpRequest request) =>
         return Refuse(request, 400, "invalid_request", "the body is not a JSON array of events");
     }
 
-    foreach (JsonObject e in events)
+    foreach (JsonObject e in events.Cast<JsonObject>())
     {
         var line = new JsonObject { ["Id"] = e["Id"]?.DeepClone(), ["UserId"] = e["UserId"]?.DeepClone(), ["Data"] = e["Data"]?.DeepClone() };
         Console.WriteLine("event " + line.ToJsonString());
