@@ -83,19 +83,25 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
             {
                 // Only the first non-null result is used; a Version without a Caption leaves the
                 // name null, which Name reports as empty.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ManagementScope(@"\\" + System.Environment.MachineName + @"\root\cimv2"), new ObjectQuery("SELECT * FROM Win32_OperatingSystem"));
-                foreach (ManagementObject mObject in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ManagementScope(@"\\" + System.Environment.MachineName + @"\root\cimv2"), new ObjectQuery("SELECT * FROM Win32_OperatingSystem")))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    if (mObject != null)
+                    foreach (ManagementObject mObject in results)
                     {
-                        object val = mObject.GetPropertyValue("Version");
-                        if (val != null)
-                            version = val.ToString() ?? string.Empty;
-                        val = mObject.GetPropertyValue("Caption");
-                        if (val == null)
-                            break;
-                        name = val.ToString() ?? string.Empty;
-                        break;
+                        using (mObject)
+                        {
+                            if (mObject != null)
+                            {
+                                object val = mObject.GetPropertyValue("Version");
+                                if (val != null)
+                                    version = val.ToString() ?? string.Empty;
+                                val = mObject.GetPropertyValue("Caption");
+                                if (val == null)
+                                    break;
+                                name = val.ToString() ?? string.Empty;
+                                break;
+                            }
+                        }
                     }
                 }
             }

@@ -24,14 +24,15 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
             if (!this.ReadStringFromRegistry(this.regKey, "Id", out userId) || string.IsNullOrEmpty(userId))
             {
                 // The generated GUID is read back rather than used directly, so the returned id
-                // always matches what persisted.
-                if (this.WriteStringToRegistry(regKey, "Id", Guid.NewGuid().ToString()))
+                // always matches what persisted. Only when nothing can be read back is it used as is.
+                string newUserId = Guid.NewGuid().ToString();
+                if (this.WriteStringToRegistry(regKey, "Id", newUserId))
                 {
                     this.ReadStringFromRegistry(this.regKey, "Id", out userId);
                 }
+                userId = userId ?? newUserId;
             }
 
-            // If both read and write fail, userId is null here and Encoding.GetBytes throws.
             userId = this.CreateHash(userId);
             return userId;
         }
@@ -41,7 +42,11 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
             StringBuilder sBuilder = new StringBuilder();
 
             // Produces 64 lowercase hex characters, two per hash byte.
-            var hash = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(source));
+            byte[] hash;
+            using (var sha256 = SHA256.Create())
+            {
+                hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(source));
+            }
             foreach (var b in hash)
             {
                 sBuilder.Append(b.ToString("x2"));
