@@ -131,9 +131,8 @@ namespace BelviLix.Telemetry.Client
     {
       var events = new List<TelemetryEvent>();
 
-      while (!_eventBuffer.IsEmpty)
+      while (_eventBuffer.TryTake(out TelemetryEvent currentEvent))
       {
-        _eventBuffer.TryTake(out TelemetryEvent currentEvent);
         events.Add(currentEvent);
       }
 
@@ -210,8 +209,8 @@ namespace BelviLix.Telemetry.Client
 
     /// <summary>
     /// Any failure falls back to DefaultConfiguration rather than throwing. This covers an
-    /// unrecognised environment type (response stays null), any exception, and a body that
-    /// deserializes to null.
+    /// unrecognised environment type (response stays null), an error status, any exception,
+    /// and a body that deserializes to null.
     /// </summary>
     private static async Task<TelemetryConfigurationApiModel> GetConfiguration(TelemetryEnvironment environment)
     {
@@ -237,12 +236,11 @@ namespace BelviLix.Telemetry.Client
 
         var content = response?.Content;
 
-        if (content == null)
+        if (content == null || !response.IsSuccessStatusCode)
         {
           return DefaultConfiguration;
         }
 
-        // The response status code is not checked; only the body is read.
         return JsonConvert.DeserializeObject<TelemetryConfigurationApiModel>(await content.ReadAsStringAsync()) ?? DefaultConfiguration;
       }
       catch (Exception)
