@@ -47,6 +47,7 @@ namespace BelviLix.Cloud.Authentication.OIDC
             if (!_accessTokenCachingEnabled || response.StatusCode != HttpStatusCode.Forbidden) return response;
 
             // Invalidate cached token and retry authorization
+            response.Dispose();
             accessToken = await _accessTokenFetcher.FetchAccessToken(false);
             request.ApplyAuthorizationHeader(_scheme, accessToken);
 
