@@ -127,7 +127,7 @@ namespace BelviLix.Telemetry.Entrypoint.Impl
 					FTrace.On?.WriteLine("Sending event...");
 					try
 					{
-						theClient.AddEvent(evt);
+						theClient.AddEvent(evt).Wait();
 					}
 					catch (Exception ex)
 					{
