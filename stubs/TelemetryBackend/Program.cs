@@ -1,6 +1,6 @@
 // A stand-in for the vendor's telemetry back end, which can't be had on this machine: the configuration
 // service, the sign-in provider (OIDC discovery and client-credentials tokens) and the events API, as the
-// telemetry client (009) and AccessTokenFetcher (002) call them. One registered client, given at start:
+// telemetry client and AccessTokenFetcher call them. One registered client, given at start:
 //   dotnet TelemetryBackend.dll --ClientId <id> --ClientSecret <secret> --urls ... (stubs/start.sh does this)
 // It prints one line for each event it takes and for each request it refuses.
 using System.Collections.Concurrent;
@@ -18,7 +18,7 @@ string clientSecret = app.Configuration["ClientSecret"] ?? throw new ArgumentExc
 const string ApiScope = "belvilix.telemetry.api";
 const string WellKnown = "/.well-known/openid-configuration";
 
-// Each environment's configuration host names its sign-in provider and events API (009's TelemetryEnvironment).
+// Each environment's configuration host names its sign-in provider and events API (the telemetry client's TelemetryEnvironment).
 var environments = new Dictionary<string, (string AuthorityUrl, string TelemetryApiUrl)>(StringComparer.OrdinalIgnoreCase)
 {
     ["devconfig.vendorcloud.example"] = ("https://dev-auth.vendor.example", "https://devtelemetry.vendorcloud.example/api/Events"),
