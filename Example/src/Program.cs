@@ -21,7 +21,7 @@ internal class Program
         // A name that is no EnvironmentId stays Unknown, which the Library refuses.
         Enum.TryParse(args[0], out EnvironmentId environment);
         Console.WriteLine($"TelemetryClient.Create: {environment}");
-        var telemetry = new Telemetrylient { Client = TelemetryClient.Create(args[1], args[2], environment, 10, 30) };
+        var telemetry = new TelemetryClientHolder { Client = TelemetryClient.Create(args[1], args[2], environment, 10, 30) };
         if (telemetry.Client == null)
         {
             Console.WriteLine("The Entrypoint could not make a client");

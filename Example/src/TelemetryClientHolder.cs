@@ -1,7 +1,7 @@
 /// <summary>
 /// Holds one client; getter returns null until a value is assigned.
 /// </summary>
-internal class Telemetrylient
+internal class TelemetryClientHolder
 {
     private BelviLix.Telemetry.Library.ITelemetryClient client;
 
