@@ -13,7 +13,7 @@ namespace BelviLix.Cloud.Authentication.OIDC
         private readonly string _clientId;
         private readonly string _scope;
         private readonly string _sharedSecret;
-        private readonly string _tokenEndpoint;
+        private readonly string _baseAddress;
         /// <summary>
         /// Starts at the current time, so the cache check fails until a token has been stored.
         /// </summary>
@@ -22,12 +22,12 @@ namespace BelviLix.Cloud.Authentication.OIDC
         private string _cachedTokenEndpoint;
 
 
-        public AccessTokenFetcher(string clientId, string sharedSecret, string scope, string tokenEndpoint)
+        public AccessTokenFetcher(string clientId, string sharedSecret, string scope, string baseAddress)
         {
             _clientId = clientId;
             _sharedSecret = sharedSecret;
             _scope = scope;
-            _tokenEndpoint = tokenEndpoint;
+            _baseAddress = baseAddress;
         }
 
         /// <summary>
@@ -95,9 +95,8 @@ namespace BelviLix.Cloud.Authentication.OIDC
         {
             using (var client = new HttpClient())
             {
-                // Appends the well-known path directly, so tokenEndpoint here is the issuer base
-                // address, not the token URL.
-                string wellKnown = _tokenEndpoint + "/.well-known/openid-configuration";
+                // Appends the well-known path directly to the issuer base address.
+                string wellKnown = _baseAddress + "/.well-known/openid-configuration";
                 HttpResponseMessage response = await client.GetAsync(wellKnown);
 
                 if (!response.IsSuccessStatusCode)

@@ -8,6 +8,6 @@ namespace BelviLix.Cloud.Authentication.OIDC
         /// <summary>
         /// The handler passes true to allow a cached token and false to force a new one.
         /// </summary>
-        Task<string> FetchAccessToken(bool skipCache);
+        Task<string> FetchAccessToken(bool useCachedValue);
     }
 }

@@ -138,19 +138,19 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
                     major = 0;
                 return;
             }
-            string[] sArray = version.Split(delimiter);
-            string major2 = (sArray.Length >= 1) ? sArray[0] : null;
-            string minor2 = (sArray.Length >= 2) ? sArray[1] : null;
-            string build2 = (sArray.Length >= 3) ? sArray[2] : null;
+            string[] parts = version.Split(delimiter);
+            string majorText = (parts.Length >= 1) ? parts[0] : null;
+            string minorText = (parts.Length >= 2) ? parts[1] : null;
+            string buildText = (parts.Length >= 3) ? parts[2] : null;
 
-            if (!string.IsNullOrEmpty(major2))
-                if (!Int32.TryParse(major2, out major))
+            if (!string.IsNullOrEmpty(majorText))
+                if (!Int32.TryParse(majorText, out major))
                     major = 0;
-            if (!string.IsNullOrEmpty(minor2))
-                if (!Int32.TryParse(minor2, out minor))
+            if (!string.IsNullOrEmpty(minorText))
+                if (!Int32.TryParse(minorText, out minor))
                     minor = 0;
-            if (!string.IsNullOrEmpty(build2))
-                if (!Int32.TryParse(build2, out build))
+            if (!string.IsNullOrEmpty(buildText))
+                if (!Int32.TryParse(buildText, out build))
                     build = 0;
         }
 

@@ -153,8 +153,8 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
 				{
 					// This cast depends on AsmResolveHandler mapping the interfaces assembly to
 					// this domain's copy.
-					ITraceUser x = trClientObj as ITraceUser;
-					if(x == null)
+					ITraceUser traceUser = trClientObj as ITraceUser;
+					if(traceUser == null)
 					{
 						MTrace.On?.WriteLine("Trace client is invalid (no ITraceUser)");
 					}
@@ -162,7 +162,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
 					{
 						MTrace.On?.WriteLine("Passing trace writer...");
 						traceWriter = new TraceWriter();
-						x.SetTraceWriter(traceWriter);
+						traceUser.SetTraceWriter(traceWriter);
 
 						MTrace.On?.WriteLine("Registering sponsor...");
 						// traceWriter lives in this domain and is called from the isolated one.
