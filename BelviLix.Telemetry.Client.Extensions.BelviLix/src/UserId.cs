@@ -21,14 +21,14 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
         public string GetHashedUserId()
         {
             string userId;
-            if (!this.ReadStringFromRegistry(this.regKey, "Id", out userId) || string.IsNullOrEmpty(userId))
+            if (!this.ReadStringFromRegistry(this.regKey, RegistryConstants.UserId, out userId) || string.IsNullOrEmpty(userId))
             {
                 // The generated GUID is read back rather than used directly, so the returned id
                 // always matches what persisted. Only when nothing can be read back is it used as is.
                 string newUserId = Guid.NewGuid().ToString();
-                if (this.WriteStringToRegistry(regKey, "Id", newUserId))
+                if (this.WriteStringToRegistry(regKey, RegistryConstants.UserId, newUserId))
                 {
-                    this.ReadStringFromRegistry(this.regKey, "Id", out userId);
+                    this.ReadStringFromRegistry(this.regKey, RegistryConstants.UserId, out userId);
                 }
                 userId = userId ?? newUserId;
             }

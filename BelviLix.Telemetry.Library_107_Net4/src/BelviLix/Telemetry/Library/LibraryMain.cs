@@ -5,6 +5,7 @@ namespace BelviLix.Telemetry.Library
 	using System.Reflection;
 	using Welvidor.BelviLix.Diagnostics;
 	using BelviLix.Telemetry.Library.Impl_DotNet4;
+	using BelviLix.Telemetry.Interfaces;
 
 
 	/// <summary>
@@ -39,7 +40,7 @@ namespace BelviLix.Telemetry.Library
 				{
 					string asmLocation = Assembly.GetExecutingAssembly().Location;
 					string dllDir = Path.GetDirectoryName(asmLocation);
-					string libDir = Path.Combine(dllDir, "mctelemetrylib_107_net4");
+					string libDir = Path.Combine(dllDir, Directories.LibraryDir);
 
 					MTrace.On?.WriteLine("Location: (" + dllDir + ")");
 					MTrace.On?.WriteLine("Library: (" + libDir + ")");

@@ -144,7 +144,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
 				MTrace.On?.WriteLine("Creating trace client...");
 				// A missing or unusable trace client is only logged. The isolator is still built,
 				// without tracing from the isolated domain.
-				var trClientObj = CreateObject("BelviLix.Telemetry.Entrypoint_107_Net4", "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4_SetTraceWriter");
+				var trClientObj = CreateObject(AssemblyNames.AssemblyName_Entrypoint, "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4_SetTraceWriter");
 				if (trClientObj == null)
 				{
 					MTrace.On?.WriteLine("Cannot create trace client");
@@ -199,7 +199,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
 				return null;
 			}
 
-			string fileName = Path.Combine(libDir, "mctelemetrylib.appdomain.config");
+			string fileName = Path.Combine(libDir, Files.AppDomainConfigFile);
 
 			if (string.IsNullOrEmpty(fileName))
 			{

@@ -162,7 +162,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
             MTrace.On?.WriteLine("Creating remote object...");
             // The component is created again on every call, so a handle is the only state that
             // links create, add and close.
-            var remoteObject = Isolator_DotNet4.CreateInstance("BelviLix.Telemetry.Entrypoint_107_Net4", "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4");
+            var remoteObject = Isolator_DotNet4.CreateInstance(ItfDotNet4.AssemblyNames.AssemblyName_Entrypoint, "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4");
             if (remoteObject == null)
             {
                 MTrace.On?.WriteLine("Cannot create remote object");
@@ -196,7 +196,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
             MTrace.On?.WriteLine($"TelClientId: {telClientId}");
 
             MTrace.On?.WriteLine("Creating remote object...");
-            var remoteObject = Isolator_DotNet4.CreateInstance("BelviLix.Telemetry.Entrypoint_107_Net4", "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4");
+            var remoteObject = Isolator_DotNet4.CreateInstance(ItfDotNet4.AssemblyNames.AssemblyName_Entrypoint, "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4");
             if (remoteObject == null)
             {
                 MTrace.On?.WriteLine("Cannot create remote object");
@@ -223,7 +223,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
             MTrace.On?.WriteLine($"TelClientId: {telClientId}");
 
             MTrace.On?.WriteLine("Creating remote object...");
-            var remoteObject = Isolator_DotNet4.CreateInstance("BelviLix.Telemetry.Entrypoint_107_Net4", "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4");
+            var remoteObject = Isolator_DotNet4.CreateInstance(ItfDotNet4.AssemblyNames.AssemblyName_Entrypoint, "BelviLix.Telemetry.Entrypoint.DotNet4.Telemetry_DotNet4");
             if (remoteObject == null)
             {
                 MTrace.On?.WriteLine("Cannot create remote object");
