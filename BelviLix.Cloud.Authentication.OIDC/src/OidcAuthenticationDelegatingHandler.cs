@@ -53,9 +53,7 @@ namespace BelviLix.Cloud.Authentication.OIDC
 
             // The same request object is sent a second time. The second response is returned
             // whatever its status.
-            response = await base.SendAsync(request, cancellationToken);
-
-            return response;
+            return await base.SendAsync(request, cancellationToken);
         }
     }
 }

@@ -33,8 +33,7 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
                 userId = userId ?? newUserId;
             }
 
-            userId = this.CreateHash(userId);
-            return userId;
+            return this.CreateHash(userId);
         }
 
         private string CreateHash(string source)
@@ -66,7 +65,7 @@ namespace BelviLix.Telemetry.Client.Extensions.BelviLix
                 var readRegistry = (string)Registry.GetValue(keyName, valueName, null);
                 if (readRegistry != null)
                 {
-                    value = readRegistry.Clone().ToString();
+                    value = readRegistry;
                     return true;
                 }
             }

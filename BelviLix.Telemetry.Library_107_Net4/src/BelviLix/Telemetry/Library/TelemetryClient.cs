@@ -94,12 +94,10 @@ namespace BelviLix.Telemetry.Library
 				// clientSecret is left out of the trace line.
 				MTrace.On?.WriteLine(string.Format("ClientId: ({0}), EnvId: {1}, BufSize: {2}, Timeout: {3}", clientId, environmentId, eventBufferSize, eventBufferTimeoutSeconds));
 
-				IInternalTelemetryClient internalClient = null;
-
 				MTrace.On?.WriteLine("Creating client (.NET 4)");
 				// ConvertEnvironment runs before the client is made, so an unknown environment
 				// throws ArgumentException and nothing is created.
-				internalClient = TelemetryClient_DotNet4.CreateClient(
+				IInternalTelemetryClient internalClient = TelemetryClient_DotNet4.CreateClient(
 					clientId,
 					clientSecret,
 					ConvertEnvironment(environmentId),

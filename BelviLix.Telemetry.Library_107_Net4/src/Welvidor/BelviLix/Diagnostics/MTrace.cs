@@ -36,15 +36,14 @@ namespace Welvidor.BelviLix.Diagnostics
 		/// </remarks> 
 		public static bool Init(String fileName)
 		{
-			bool ret = false;
 			if (fileName == null)
 			{
-				return ret;
+				return false;
 			}
 
 			if (fileName.Length == 0)
 			{
-				return ret;
+				return false;
 			}
 
 			lock (sm_Lock)
@@ -53,7 +52,7 @@ namespace Welvidor.BelviLix.Diagnostics
 				// Close must run first to switch to another file.
 				if (sm_Init == true || sm_OutputFile != null)
 				{
-					return ret;
+					return false;
 				}
 
 				try
@@ -63,7 +62,7 @@ namespace Welvidor.BelviLix.Diagnostics
 					sm_OutputFile = new StreamWriter(fileName, append: true);
 					if (sm_OutputFile == null)
 					{
-						return ret;
+						return false;
 					}
 
 					// Every line is flushed as it is written, so the log is complete up to the
@@ -76,7 +75,7 @@ namespace Welvidor.BelviLix.Diagnostics
 				}
 				catch (Exception)
 				{
-					return ret;
+					return false;
 				}
 			}
 

@@ -2,7 +2,6 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
 {
 	using System;
 	using System.IO;
-	using System.Security.Policy;
 	using System.Reflection;
 	using System.Runtime.Remoting.Lifetime;
 	using System.Runtime.Remoting;
@@ -139,7 +138,7 @@ namespace BelviLix.Telemetry.Library.Impl_DotNet4
 				}
 
 				MTrace.On?.WriteLine("Creating appdomain...");
-				appDomain = AppDomain.CreateDomain("BelviLix-Telemetry-Library-AppDomain", (Evidence)null, ads);
+				appDomain = AppDomain.CreateDomain("BelviLix-Telemetry-Library-AppDomain", null, ads);
 
 				MTrace.On?.WriteLine("Creating trace client...");
 				// A missing or unusable trace client is only logged. The isolator is still built,
